@@ -45,12 +45,12 @@ namespace RoslynCTPLibrary.Extensions
 
         public static AccessorDeclarationSyntax GetGetAccessor(this PropertyDeclarationSyntax property)
         {
-            return property.DescendentNodes().OfType<AccessorDeclarationSyntax>().SingleOrDefault(ac => ac.Kind == SyntaxKind.GetAccessorDeclaration);
+            return property.DescendentNodes().OfType<AccessorDeclarationSyntax>().SingleOrDefault(ac => ac.Kind() == SyntaxKind.GetAccessorDeclaration);
         }
 
         public static AccessorDeclarationSyntax GetSetAccessor(this PropertyDeclarationSyntax property)
         {
-            return property.DescendentNodes().OfType<AccessorDeclarationSyntax>().SingleOrDefault(ac => ac.Kind == SyntaxKind.SetAccessorDeclaration);
+            return property.DescendentNodes().OfType<AccessorDeclarationSyntax>().SingleOrDefault(ac => ac.Kind() == SyntaxKind.SetAccessorDeclaration);
         }
 
         public static IEnumerable<TFiltered> Ancestors<TFiltered>(this SyntaxNode node) where TFiltered : SyntaxNode
