@@ -49,6 +49,7 @@ namespace RoslynCTPLibrary.Tests
                     c = list[0];
                 }
                 """, Separate("void M() { var list = new List<int>(); list.Add(1); int a = 1, b, c = list[0]; }"));
+            Assert.Equal("void M()\n{\n    int x;\n}", Separate("void M() { int x; }"));
         }
 
         [Fact]

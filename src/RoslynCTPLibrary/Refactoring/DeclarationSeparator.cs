@@ -73,7 +73,7 @@ namespace RoslynCTPLibrary.Refactoring
                                                                         return statements;
                                                                     })), oldBlock.CloseBraceToken);
             newBody = processBlock(oldMethod.BodyOpt);
-            return oldMethod.ReplaceNode(oldMethod.BodyOpt, newBody.Update(newBody.OpenBraceToken, Roslyn.Compilers.CSharp.Syntax.List(declarations.Concat(newBody.ReplaceNode(newBody.Statements.First(), newBody.Statements.First().WithLeadingTrivia(new[] { Roslyn.Compilers.CSharp.Syntax.Comment("//End of declarations" + Environment.NewLine) })).Statements)), newBody.CloseBraceToken));
+            return oldMethod.ReplaceNode(oldMethod.BodyOpt, newBody.Update(newBody.OpenBraceToken, Roslyn.Compilers.CSharp.Syntax.List(declarations.Concat(newBody.Statements.Any() ? newBody.ReplaceNode(newBody.Statements.First(), newBody.Statements.First().WithLeadingTrivia(new[] { Roslyn.Compilers.CSharp.Syntax.Comment("//End of declarations" + Environment.NewLine) })).Statements : newBody.Statements)), newBody.CloseBraceToken));
 
         }
     }
