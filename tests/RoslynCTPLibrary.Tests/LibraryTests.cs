@@ -78,7 +78,7 @@ namespace RoslynCTPLibrary.Tests
         }
 
         [Fact]
-        public void LeavesRepeatedNamesPointersAndArrayInitializersInPlace()
+        public void LeavesRepeatedNamesPointersArrayInitializersConstantsAndAnonymousTypesInPlace()
         {
             Assert.Equal("""
                 void M()
@@ -100,9 +100,17 @@ namespace RoslynCTPLibrary.Tests
                     {
                         1
                     };
+                    const int n = 1;
+                    var o = new[]
+                    {
+                        new
+                        {
+                            X = n
+                        }
+                    };
                     k = 0;
                 }
-                """, Separate("void M() { if (true) { int t = 1; } else { int t = 2; } int* p = null; int[] a = { 1 }; int k = 0; }"));
+                """, Separate("void M() { if (true) { int t = 1; } else { int t = 2; } int* p = null; int[] a = { 1 }; const int n = 1; var o = new[] { new { X = n } }; int k = 0; }"));
         }
 
         [Fact]
