@@ -78,7 +78,7 @@ namespace RoslynCTPLibrary.Tests
         }
 
         [Fact]
-        public void LeavesRepeatedNamesPointersArrayInitializersConstantsAndAnonymousTypesInPlace()
+        public void LeavesRepeatedNamesPointersArrayInitializersConstantsUsingsAndAnonymousTypesInPlace()
         {
             Assert.Equal("""
                 void M()
@@ -101,6 +101,7 @@ namespace RoslynCTPLibrary.Tests
                         1
                     };
                     const int n = 1;
+                    using var d = new System.IO.MemoryStream();
                     var o = new[]
                     {
                         new
@@ -110,7 +111,7 @@ namespace RoslynCTPLibrary.Tests
                     };
                     k = 0;
                 }
-                """, Separate("void M() { if (true) { int t = 1; } else { int t = 2; } int* p = null; int[] a = { 1 }; const int n = 1; var o = new[] { new { X = n } }; int k = 0; }"));
+                """, Separate("void M() { if (true) { int t = 1; } else { int t = 2; } int* p = null; int[] a = { 1 }; const int n = 1; using var d = new System.IO.MemoryStream(); var o = new[] { new { X = n } }; int k = 0; }"));
         }
 
         [Fact]
