@@ -132,11 +132,13 @@ namespace RoslynCTPLibrary.Tests
         [Fact]
         public void ReadsProperties()
         {
-            var semanticModel = Compile("class C { int A { get; set; } int B { get { return 1; } } }");
+            var semanticModel = Compile("class C { int A { get; set; } int B { get { return 1; } } int D => 1; int E { get => 1; } }");
             var properties = semanticModel.SyntaxTree.GetRoot().DescendantNodes().OfType<PropertyDeclarationSyntax>().ToArray();
 
             Assert.True(properties[0].IsAutoImplemented());
             Assert.False(properties[1].IsAutoImplemented());
+            Assert.False(properties[2].IsAutoImplemented());
+            Assert.False(properties[3].IsAutoImplemented());
             Assert.Equal(SyntaxKind.SetAccessorDeclaration, properties[0].GetSetAccessor().Kind());
             Assert.Equal(SyntaxKind.GetAccessorDeclaration, properties[1].GetGetAccessor().Kind());
             Assert.Null(properties[1].GetSetAccessor());

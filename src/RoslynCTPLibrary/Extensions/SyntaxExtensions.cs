@@ -40,7 +40,7 @@ namespace RoslynCTPLibrary.Extensions
 
         public static bool IsAutoImplemented(this PropertyDeclarationSyntax property)
         {
-            return property.DescendentNodes().OfType<AccessorDeclarationSyntax>().All(ac => ac.BodyOpt == null);
+            return property.ExpressionBody == null && property.DescendentNodes().OfType<AccessorDeclarationSyntax>().All(ac => ac.BodyOpt == null && ac.ExpressionBody == null);
         }
 
         public static AccessorDeclarationSyntax GetGetAccessor(this PropertyDeclarationSyntax property)
