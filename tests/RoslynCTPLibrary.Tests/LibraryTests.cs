@@ -78,7 +78,7 @@ namespace RoslynCTPLibrary.Tests
         }
 
         [Fact]
-        public void LeavesRepeatedNamesPointersArrayInitializersConstantsUsingsAndAnonymousTypesInPlace()
+        public void LeavesRepeatedNamesPointersArrayInitializersConstantsUsingsRefsAndAnonymousTypesInPlace()
         {
             Assert.Equal("""
                 void M()
@@ -100,6 +100,7 @@ namespace RoslynCTPLibrary.Tests
                     {
                         1
                     };
+                    ref int r = ref a[0];
                     const int n = 1;
                     using var d = new System.IO.MemoryStream();
                     var o = new[]
@@ -111,7 +112,7 @@ namespace RoslynCTPLibrary.Tests
                     };
                     k = 0;
                 }
-                """, Separate("void M() { if (true) { int t = 1; } else { int t = 2; } int* p = null; int[] a = { 1 }; const int n = 1; using var d = new System.IO.MemoryStream(); var o = new[] { new { X = n } }; int k = 0; }"));
+                """, Separate("void M() { if (true) { int t = 1; } else { int t = 2; } int* p = null; int[] a = { 1 }; ref int r = ref a[0]; const int n = 1; using var d = new System.IO.MemoryStream(); var o = new[] { new { X = n } }; int k = 0; }"));
         }
 
         [Fact]

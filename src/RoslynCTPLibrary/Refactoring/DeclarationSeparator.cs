@@ -29,7 +29,7 @@ namespace RoslynCTPLibrary.Refactoring
                                                                     {
                                                                         var decl = statement as LocalDeclarationStatementSyntax;
                                                                         TypeSymbol type;
-                                                                        if(decl != null && !decl.IsConst && decl.UsingKeyword.IsKind(SyntaxKind.None) && (type = semanticModel.GetSemanticInfo(decl.Declaration.Type).Type).Kind != SymbolKind.PointerType &&
+                                                                        if(decl != null && !decl.IsConst && decl.UsingKeyword.IsKind(SyntaxKind.None) && (type = semanticModel.GetSemanticInfo(decl.Declaration.Type).Type) != null && type.Kind != SymbolKind.PointerType &&
                                                                            !type.ToDisplayParts().Any(part => part.Symbol is TypeSymbol { IsAnonymousType: true }) &&
                                                                            decl.Declaration.Variables.Any(
                                                                                var =>
