@@ -95,6 +95,15 @@ namespace RoslynCTPLibrary.Tests
                         int t = 2;
                     }
 
+                    for (int i = 0; i < 1; i++)
+                    {
+                    }
+
+                    if (true)
+                    {
+                        int i = 1;
+                    }
+
                     int* p = null;
                     int[] a =
                     {
@@ -112,7 +121,7 @@ namespace RoslynCTPLibrary.Tests
                     };
                     k = 0;
                 }
-                """, Separate("void M() { if (true) { int t = 1; } else { int t = 2; } int* p = null; int[] a = { 1 }; ref int r = ref a[0]; const int n = 1; using var d = new System.IO.MemoryStream(); var o = new[] { new { X = n } }; int k = 0; }"));
+                """, Separate("void M() { if (true) { int t = 1; } else { int t = 2; } for (int i = 0; i < 1; i++) { } if (true) { int i = 1; } int* p = null; int[] a = { 1 }; ref int r = ref a[0]; const int n = 1; using var d = new System.IO.MemoryStream(); var o = new[] { new { X = n } }; int k = 0; }"));
         }
 
         [Fact]

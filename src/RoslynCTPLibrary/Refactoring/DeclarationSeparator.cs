@@ -13,8 +13,8 @@ namespace RoslynCTPLibrary.Refactoring
             BlockSyntax newBody;
             var declarations = new List<LocalDeclarationStatementSyntax>();
             var tabooIds =
-                (from d in oldMethod.BodyOpt.DescendentNodes().OfType<LocalDeclarationStatementSyntax>()
-                    from v in d.Declaration.Variables
+                (from d in oldMethod.BodyOpt.DescendentNodes().OfType<VariableDeclarationSyntax>()
+                    from v in d.Variables
                     group v by v.Identifier.ValueText)
                     .Where(g => g.Count() > 1)
                     .ToLookup(g => g.Key);
